@@ -68,7 +68,8 @@ public class SyranexAPI : MonoBehaviour {
     private int currentTimestamp;
     public FreemiumType AppFreemiumType;
 
-    private const string serverURL = "http://203.0.113.10";
+    public string serverURL = "http://203.0.113.10";
+    public string NetworkCheckURL = "http://www.google.com";
     private string URLInstallationsGetToken;
     public string UserInfoPath;
     public string SignupSilentPath;
@@ -258,7 +259,7 @@ public class SyranexAPI : MonoBehaviour {
 
     private IEnumerator GetNetworkStatus(Action onComplete)
     {
-        WWW www = new WWW("http://www.google.com");
+        WWW www = new WWW(NetworkCheckURL);
         yield return www;
         NetworkAvailable = string.IsNullOrEmpty(www.error);
         if (NetworkAvailable)
