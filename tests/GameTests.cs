@@ -397,4 +397,63 @@ public class GameTests
 		Assert.All(mesh.vertices, v => Assert.Equal(40f, sphere.TransformPoint(v).magnitude, 2));
 		Assert.Equal(Vector3.zero, sphere.position);
 	}
+
+	[Fact]
+	public void AnimationEventsDriveTheMusicTheIndicatorsAndGhostAttacks()
+	{
+		World.Game();
+		AudioSource music = Game.SFXMusicAnimator.GetComponent<AudioSource>();
+		Assert.True(music.isPlaying);
+		StartRun();
+		World.Run(0.9f);
+		Assert.True(music.isPlaying);
+		World.Run(0.2f);
+		Assert.False(music.isPlaying);
+
+		UIAnimationEvent indicator = UIController.Instance.HitIndicators[0].GetComponent<UIAnimationEvent>();
+		(indicator.CallingObject, indicator.MethodName) = (music.gameObject, "PlayMusic");
+		indicator.CallObject();
+		Assert.False(music.isPlaying);
+		indicator.CallExternal = true;
+		indicator.CallObject();
+		Assert.True(music.isPlaying);
+
+		GameObject ghost = (GameObject)Object.Instantiate(Spawner.EnemyPrefabs[0], new Vector3(0, 1.3f, 10), Quaternion.identity);
+		World.Run(World.Step);
+		AnimationEventController events = ghost.GetComponentsInChildren<AnimationEventController>()[0];
+		events.BlockAttack = true;
+		events.OnAnimationEvent();
+		Assert.Equal(100, Game.PlayerHealth);
+		events.BlockAttack = false;
+		events.OnAnimationEvent();
+		Assert.Equal(90, Game.PlayerHealth);
+	}
+
+	[Fact]
+	public void EffectsTagTheirGhostPulseAndPickSounds()
+	{
+		World.Game();
+		GameObject ghost = (GameObject)Object.Instantiate(Spawner.EnemyPrefabs[1], new Vector3(0, 1.3f, 10), Quaternion.identity);
+		World.Run(1.4f);
+		Assert.Equal("Untagged", ghost.tag);
+		World.Run(0.2f);
+		Assert.Equal("enemy", ghost.tag);
+		Assert.NotNull(ghost.transform.Find("SpawnFX"));
+		World.Run(0.5f);
+		Assert.Null(ghost.transform.Find("SpawnFX"));
+
+		Transform arrows = new GameObject("Arrows", typeof(BossHandArrows)).transform;
+		float smallest = 1f, largest = 1f;
+		for (float t = 0; t < 3; t += World.Step)
+		{
+			Engine.Frame(World.Step);
+			(smallest, largest) = (Mathf.Min(smallest, arrows.localScale.x), System.Math.Max(largest, arrows.localScale.x));
+		}
+		Assert.InRange(smallest, 0.75f, 0.95f);
+		Assert.InRange(largest, 1.05f, 1.25f);
+
+		AudioClip[] clips = AudioBank.Instance.ClipsEnemyBurns;
+		Assert.Null(AudioBank.Instance.GetAudioClip(new AudioClip[0]));
+		Assert.Equal(clips, Enumerable.Range(0, 50).Select(i => AudioBank.Instance.GetAudioClip(clips)).Distinct().OrderBy(c => System.Array.IndexOf(clips, c)));
+	}
 }
