@@ -30,6 +30,9 @@ public static class Player
 		double last = 0;
 		while (true)
 		{
+			double now = clock.Elapsed.TotalSeconds;
+			Engine.Frame((float)Math.Min(now - last, 0.1));
+			last = now;
 			while (input.TryTake(out string command))
 			{
 				if (command == "quit")
@@ -37,11 +40,9 @@ public static class Player
 					Engine.Quit();
 					return;
 				}
-				Run(command);
+				try { Run(command); }
+				catch (Exception e) { UnityEngine.Debug.LogException(e); }
 			}
-			double now = clock.Elapsed.TotalSeconds;
-			Engine.Frame((float)Math.Min(now - last, 0.1));
-			last = now;
 			Thread.Sleep(Math.Max(0, (int)((last + 1.0 / 60 - clock.Elapsed.TotalSeconds) * 1000)));
 		}
 	}

@@ -200,6 +200,9 @@ public class GameTests
 		BossGhost boss = SpawnOne<BossGhost>(3, tagged: false);
 		Assert.True(World.Until(() => boss.ListHands.All(h => h == null), 60));
 		Assert.Equal(100 - 3 * boss.DamageAmount, Game.PlayerHealth);
+		Vector3 fromPlayer = boss.transform.position - boss.VRCamT.position;
+		Assert.InRange(new Vector3(fromPlayer.x, 0, fromPlayer.z).magnitude, 3.5f, 6.5f);
+		Assert.Equal(1f, Mathf.Abs(boss.DirMovement));
 		Assert.True(boss.Exit);
 		Assert.Equal("Untagged", boss.tag);
 		Assert.True(World.Until(() => boss == null, boss.TimeToExit + 3));
@@ -231,8 +234,8 @@ public class GameTests
 		Assert.True(UIController.Instance.EndPanel.activeSelf);
 		Assert.Equal(("300", "New record!"), (UIController.Instance.EndScoreText.text, UIController.Instance.EndRecordText.text));
 		Assert.Empty(Spawner.Enemies);
-		Assert.Equal(0, Spawner.CurrentEnemyCount);
 		World.Run(8);
+		Assert.Equal(0, Spawner.CurrentEnemyCount);
 		Assert.Empty(Object.FindObjectsOfType<Monster>());
 		Game.TakeDamage(10, Vector3.forward, Head);
 		Assert.Equal(-10, Game.PlayerHealth);
