@@ -102,6 +102,10 @@ public class NetworkTests
 		}
 	}
 
+	/// <summary>Players P100 to P111 with scores 1000 to 12000, and the scene's player (id 1).</summary>
+	static void SeedTwelveAndPlayer(int playerScore) =>
+		Seed(Enumerable.Range(0, 12).Select(i => ((long)100 + i, "P" + (100 + i), 1000 * (i + 1))).Append((1L, "Player", playerScore)).ToArray());
+
 	static string[] Shown => LeaderboardUIController.Instance.ListRows.Select(r => r.RankAndNameText.text + " " + r.ScoreText.text).ToArray();
 
 	[Theory]
@@ -111,7 +115,7 @@ public class NetworkTests
 	public void TheLeaderboardShowsTheTopTheLastAndThePlayersNeighbours(int score, string around, int selectedRow, string last)
 	{
 		World.Game();
-		Seed(Enumerable.Range(0, 12).Select(i => ((long)100 + i, "P" + (100 + i), 1000 * (i + 1))).Append((1L, "Player", 1)).ToArray());
+		SeedTwelveAndPlayer(1);
 		DBConnection.Instance.UserScore = score;
 		DBConnection.Instance.GetData();
 		LeaderboardUIController board = LeaderboardUIController.Instance;
@@ -129,7 +133,7 @@ public class NetworkTests
 	public void ABetterStoredScoreWinsAndAnErrorShowsTheErrorText()
 	{
 		World.Game();
-		Seed(Enumerable.Range(0, 12).Select(i => ((long)100 + i, "P" + (100 + i), 1000 * (i + 1))).Append((1L, "Player", 7500)).ToArray());
+		SeedTwelveAndPlayer(7500);
 		DBConnection.Instance.UserScore = 10;
 		DBConnection.Instance.GetData();
 		Assert.True(World.Until(() => !LeaderboardUIController.Instance.LoadingCircle.activeSelf));

@@ -106,7 +106,7 @@ namespace UnityEngine
 	/// <summary>An HTTP GET that starts when it is made; a coroutine that yields it waits until it is done.</summary>
 	public class WWW : IEnumerator
 	{
-		internal static readonly HttpClient client = new HttpClient();
+		static readonly HttpClient client = new HttpClient();
 		volatile bool done;
 		string body = "", failure;
 
