@@ -125,9 +125,10 @@ public static class GameScene
 		Make("handsnum", Make("health_1", Make("boss@idle", boss.transform).transform).transform, typeof(TextMesh));
 		Engine.MakePrefab(boss.gameObject);
 
-		// Compass.
+		// Compass, part of the HUD on the game panel.
 		GameObject ui = UI("UI", null, typeof(UIController));
-		CompassController compass = UI("Compass", ui.transform, typeof(CompassController)).GetComponent<CompassController>();
+		GameObject gamePanel = UI("GamePanel", ui.transform);
+		CompassController compass = UI("Compass", gamePanel.transform, typeof(CompassController)).GetComponent<CompassController>();
 		compass.PauseButton = Make("PauseButton", null).transform;
 		compass.PauseButton.position = new Vector3(0, 1.3f, -5f);
 		compass.PauseCompassTarget = UI("PauseTarget", compass.transform, typeof(Image)).GetComponent<Image>();
@@ -162,7 +163,7 @@ public static class GameScene
 		uic.VRCam = rig.transform;
 		uic.cDifficultyLvl = 1;
 		uic.MenuPanel = UI("MenuPanel", ui.transform);
-		uic.GamePanel = UI("GamePanel", ui.transform);
+		uic.GamePanel = gamePanel;
 		uic.GamePanel.SetActive(false);
 		uic.EndPanel = UI("EndPanel", ui.transform);
 		uic.EndPanel.SetActive(false);
@@ -228,7 +229,8 @@ public static class GameScene
 
 	/// <summary>
 	/// A ghost for a prefab: collider, sound and base animator on the root, the model's animator and
-	/// animation events on a child, and (but for the boss) a spawn particle.
+	/// animation events on a child, and (but for the boss) a spawn particle. The tank has no death
+	/// animation event; its own delayed Destroy removes it.
 	/// </summary>
 	static T Ghost<T>(string name, GameObject bonus, float health, float speed, int damage, int score) where T : Monster
 	{
@@ -240,7 +242,7 @@ public static class GameScene
 		ghost.MonsterAnimator = model.GetComponent<Animator>();
 		ghost.MonsterAnimatorBase = root.GetComponent<Animator>();
 		Engine.Tie(ghost.MonsterAnimator, "attack", "OnAnimationEvent", 0.5f);
-		Engine.Tie(ghost.MonsterAnimatorBase, "die", "OnDeathAnimationEnd", 1f);
+		if (typeof(T) != typeof(TankGhost)) Engine.Tie(ghost.MonsterAnimatorBase, "die", "OnDeathAnimationEnd", 1f);
 		ghost.Health = health;
 		ghost.MoveSpeed = speed;
 		ghost.DistanceToAttack = 3f;

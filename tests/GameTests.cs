@@ -44,7 +44,7 @@ public class GameTests
 		Assert.Equal("100", UIController.Instance.PlayerHealthText.text);
 		Assert.Equal(4, Spawner.MaxEnemyCount);
 		Assert.True(UIController.Instance.GamePanel.activeSelf && !UIController.Instance.MenuPanel.activeSelf);
-		Assert.True(CompassController.Instance.gameObject.activeSelf);
+		Assert.True(CompassController.Instance.gameObject.activeInHierarchy);
 		Assert.True(World.Until(() => Spawner.Enemies.Count == 1));
 	}
 
@@ -202,7 +202,9 @@ public class GameTests
 		Assert.Equal(100 - 3 * boss.DamageAmount, Game.PlayerHealth);
 		Vector3 fromPlayer = boss.transform.position - boss.VRCamT.position;
 		Assert.InRange(new Vector3(fromPlayer.x, 0, fromPlayer.z).magnitude, 3.5f, 6.5f);
-		Assert.Equal(1f, Mathf.Abs(boss.DirMovement));
+		World.Run(1);
+		// A growing moveTimer turns the boss from +x toward +z, where the cross product's y is negative.
+		Assert.Equal(-boss.DirMovement, Mathf.Sign(Vector3.Cross(fromPlayer, boss.transform.position - boss.VRCamT.position).y));
 		Assert.True(boss.Exit);
 		Assert.Equal("Untagged", boss.tag);
 		Assert.True(World.Until(() => boss == null, boss.TimeToExit + 3));
@@ -231,7 +233,7 @@ public class GameTests
 		Game.TakeDamage(80, -Vector3.forward, Head);
 		Assert.True(UIController.Instance.HitIndicators[(int)UIController.HitDirection.Front].activeSelf);
 		Assert.Equal(GameController.GameState.GameEnd, Game.CurrentGameState);
-		Assert.True(UIController.Instance.EndPanel.activeSelf);
+		Assert.True(UIController.Instance.EndPanel.activeSelf && !CompassController.Instance.gameObject.activeInHierarchy);
 		Assert.Equal(("300", "New record!"), (UIController.Instance.EndScoreText.text, UIController.Instance.EndRecordText.text));
 		Assert.Empty(Spawner.Enemies);
 		World.Run(8);

@@ -44,7 +44,7 @@ public static class World
 		if (newDevice)
 		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ghost-tests", Guid.NewGuid().ToString());
-			File.Delete(DeviceTokenFile);
+			if (File.Exists(DeviceTokenFile)) File.Delete(DeviceTokenFile);
 		}
 	}
 

@@ -29,7 +29,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		/// <summary>Where PlayerPrefs and the scripts' files are kept; the host may point it elsewhere.</summary>
-		public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ghost-shooter");
+		public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ghost-shooter");
 		public static string version = "1.0";
 		public static string bundleIdentifier = "com.example.ghostshooter";
 		public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
