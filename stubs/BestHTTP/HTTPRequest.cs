@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace BestHTTP
 {
-	public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+	public enum HTTPMethods { Get, Post, Put }
 
 	public class HTTPResponse
 	{

@@ -17,7 +17,7 @@ public class GameServer : IDisposable
 {
 	public class Installation
 	{
-		public string installationGuid, userGuid, applicationGuid, deviceToken, deviceInfo;
+		public string installationGuid, userGuid, applicationGuid, deviceToken;
 	}
 
 	public class Row
@@ -95,8 +95,7 @@ public class GameServer : IDisposable
 				installationGuid = Guid.NewGuid().ToString(),
 				userGuid = Guid.NewGuid().ToString(),
 				applicationGuid = Guid.NewGuid().ToString(),
-				deviceToken = request.QueryString["deviceToken"] ?? Guid.NewGuid().ToString("N"),
-				deviceInfo = body
+				deviceToken = request.QueryString["deviceToken"] ?? Guid.NewGuid().ToString("N")
 			};
 			Installations[created.installationGuid] = created;
 			response.AddHeader("Location", request.Url.GetLeftPart(UriPartial.Authority) + path + "/" + created.installationGuid);
@@ -112,7 +111,6 @@ public class GameServer : IDisposable
 			if (method == "PUT")
 			{
 				found.deviceToken = request.QueryString["deviceToken"] ?? found.deviceToken;
-				found.deviceInfo = body;
 				return 200;
 			}
 		}

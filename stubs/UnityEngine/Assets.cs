@@ -175,7 +175,6 @@ namespace UnityEngine
 		public List<Keyframe> keyList = new List<Keyframe>();
 
 		public AnimationCurve(params Keyframe[] keys) { keyList.AddRange(keys); }
-		public Keyframe[] keys => keyList.ToArray();
 
 		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
 			new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
@@ -220,7 +219,6 @@ namespace UnityEngine
 
 	public class AudioSource : Component
 	{
-		public AudioClip clip;
 		public bool isPlaying;
 		public void Play() => isPlaying = true;
 		public void Stop() => isPlaying = false;
@@ -251,14 +249,13 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
 		internal override bool Intersect(Vector3 o, Vector3 d, out float distance, out Vector2 uv)
 		{
 			uv = new Vector2(0, 0);
 			float near = float.NegativeInfinity, far = float.PositiveInfinity;
-			float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, lo = { center.x - size.x / 2, center.y - size.y / 2, center.z - size.z / 2 }, hi = { center.x + size.x / 2, center.y + size.y / 2, center.z + size.z / 2 };
+			float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, lo = { -size.x / 2, -size.y / 2, -size.z / 2 }, hi = { size.x / 2, size.y / 2, size.z / 2 };
 			for (int i = 0; i < 3; i++)
 			{
 				if (Math.Abs(ds[i]) < 1e-9f)
@@ -275,14 +272,12 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Tests both faces of each triangle; without a sharedMesh it uses its MeshFilter's mesh.</summary>
+	/// <summary>Tests both faces of each triangle of its MeshFilter's mesh.</summary>
 	public class MeshCollider : Collider
 	{
-		public Mesh sharedMesh;
-
 		internal override bool Intersect(Vector3 o, Vector3 d, out float distance, out Vector2 uv)
 		{
-			Mesh mesh = sharedMesh ?? GetComponent<MeshFilter>()?.mesh;
+			Mesh mesh = GetComponent<MeshFilter>()?.mesh;
 			distance = float.PositiveInfinity;
 			uv = new Vector2(0, 0);
 			if (mesh == null) return false;

@@ -63,7 +63,6 @@ namespace UnityEngine
 			if (was && !activeInHierarchy) foreach (MonoBehaviour m in Tree().SelectMany(g => g.components.OfType<MonoBehaviour>())) m.StopAllCoroutines();
 		}
 
-		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type);
@@ -83,7 +82,7 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
 		public override string name { get => gameObject.name; set => gameObject.name = value; }
-		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+		public string tag => gameObject.tag;
 		public bool enabled = true;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
@@ -97,7 +96,7 @@ namespace UnityEngine
 		Transform parentTransform;
 		internal readonly List<Transform> children = new List<Transform>();
 
-		public Transform parent { get => parentTransform; set => SetParent(value); }
+		public Transform parent => parentTransform;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 
@@ -126,8 +125,8 @@ namespace UnityEngine
 			get => parent == null ? localRotation : parent.rotation * localRotation;
 			set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+		public Vector3 eulerAngles => rotation.eulerAngles;
+		public Vector3 localEulerAngles => localRotation.eulerAngles;
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
 		public Vector3 up => rotation * Vector3.up;

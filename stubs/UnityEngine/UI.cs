@@ -4,7 +4,6 @@ namespace UnityEngine.UI
 {
 	public class Graphic : MonoBehaviour
 	{
-		public Color color = new Color(1, 1, 1, 1);
 		public RectTransform rectTransform => transform as RectTransform;
 	}
 
@@ -16,7 +15,6 @@ namespace UnityEngine.UI
 
 	public class RawImage : Graphic
 	{
-		public Texture texture;
 		public Rect uvRect = new Rect(0, 0, 1, 1);
 	}
 
