@@ -171,6 +171,11 @@ public class GameTests
 		tank.KnockbackShot();
 		World.Run(1.1f);
 		Assert.InRange(Vector3.Distance(tank.transform.position, tank.VRCamT.position) - distance, 1.9f, 2.1f);
+
+		tank.Health = 1;
+		Shoot(tank, () => tank.CMonsterState == Monster.MonsterState.Die);
+		Assert.True(World.Until(() => tank == null, 4));
+		Assert.False(World.Logged("has no receiver"));
 	}
 
 	[Fact]
