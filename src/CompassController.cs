@@ -154,7 +154,7 @@ Destroy(ArrTargetImages[i].gameObject);
 		Vector3 shift = lastAngle - WeaponController.Instance.VrCamTransform.localEulerAngles;
 
 
-		CompassRotRuler.uvRect = new Rect(CompassRotRuler.uvRect.x -shift.y*0.011f, 0 , CompassRotRuler.uvRect.width , CompassRotRuler.uvRect.height);
+		CompassRotRuler.uvRect = new Rect(CompassRotRuler.uvRect.x -Mathf.DeltaAngle(0, shift.y)*0.011f, 0 , CompassRotRuler.uvRect.width , CompassRotRuler.uvRect.height);
 
 		// Forward and positions are flattened to y = 0, so only yaw counts.
 		Vector3 camForward = new Vector3(WeaponController.Instance.VrCamTransform.forward.x, 0, WeaponController.Instance.VrCamTransform.forward.z);

@@ -81,7 +81,7 @@ public class DBConnection : MonoBehaviour
 
         string post_url = GetScoresNearURL + "pscore=" + GameController.Instance.LastHighscore;
 
-        WWW www = new WWW(GetScoresNearURL);
+        WWW www = new WWW(post_url);
 
         yield return www;
 
@@ -291,6 +291,10 @@ public class DBConnection : MonoBehaviour
                     GameController.Instance.LastHighscore = dbUserScore;
                 }
             }
+            else
+            {
+                sendScore = true;
+            }
 
             Debug.Log("userExists:" + userExists);
             Debug.Log("sendScore:" + sendScore);
@@ -299,7 +303,7 @@ public class DBConnection : MonoBehaviour
 
             string post_url = AddScoreURL + "id=" + UserID + "&name=" + WWW.EscapeURL(UserName ?? "") + "&score=" + UserScore;
 
-            WWW hs_post = new WWW(post_url);
+            WWW hs_post = sendScore ? new WWW(post_url) : null;
 
             if (sendScore)
                 yield return hs_post; // Wait until the download is done

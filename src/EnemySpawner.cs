@@ -144,11 +144,11 @@ public class EnemySpawner : MonoBehaviour
             // a negative wait.
             yield return new WaitForSeconds(UnityEngine.Random.Range(SpawnDelay - 0.5f, SpawnDelay + 0.5f));
 
-            // While the live cap is reached, the loop bound is raised, so this skip does not use
+            // While the live cap is reached, the loop counter steps back, so this skip does not use
             // up one of the planned spawns.
             if (Enemies.Count == MaxEnemyCount)
             {
-                EnemyCount++;
+                i--;
                 continue;
             }
 

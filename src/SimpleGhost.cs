@@ -264,7 +264,7 @@ public class SimpleGhost : Monster
     {
         transform.position = new Vector3(DropAnimationCurveX.Evaluate(Time.time - EvalTimer), DropAnimationCurveY.Evaluate(Time.time - EvalTimer), DropAnimationCurveZ.Evaluate(Time.time - EvalTimer));
         // The 2 s window outlasts the latest key at 1.5 s before normal movement resumes.
-        if (Time.time > EvalTimer + 2)
+        if (Time.time > EvalTimer + 2 && CMonsterState != MonsterState.Die)
         {
             CurrentMoveState = MovePosition;
         }

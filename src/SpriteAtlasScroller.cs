@@ -42,8 +42,8 @@ public class SpriteAtlasScroller : MonoBehaviour {
 			NextSprite = Time.time + ScrollTime;
 		
 			if(!PingPongScroll){
-				// Loops over indices 0 to Length-2. With 5 sprites it shows 0,1,2,3,0.
-				if(spriteIndex + 1 < ArrSprites.Length - 1){ 
+				// Loops over indices 0 to Length-1. With 5 sprites it shows 0,1,2,3,4,0.
+				if(spriteIndex + 1 < ArrSprites.Length){ 
 					spriteIndex ++;
 				} else { 
 					spriteIndex = 0;

@@ -12,7 +12,7 @@ public static class SyranexAPILocalization
 		get
 		{
 			// This object is built and discarded; it does not affect the returned code.
-			new CultureInfo("English");
+			new CultureInfo("en");
 			switch (Application.systemLanguage)
 			{
 			case SystemLanguage.Afrikaans:

@@ -348,7 +348,7 @@ public class TankGhost : Monster
     public void UpdateKnockback()
     {
         transform.position = new Vector3(DropAnimationCurveX.Evaluate(Time.time - EvalTimer), DropAnimationCurveY.Evaluate(Time.time - EvalTimer), DropAnimationCurveZ.Evaluate(Time.time - EvalTimer));
-        if (Time.time > EvalTimer + 2)
+        if (Time.time > EvalTimer + 2 && CMonsterState != MonsterState.Die)
         {
             CurrentMoveState = MovePosition;
         }

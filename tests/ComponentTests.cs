@@ -86,9 +86,9 @@ public class ComponentTests
 			scroller = new GameObject("Scroller", typeof(SpriteAtlasScroller)).GetComponent<SpriteAtlasScroller>();
 			(scroller.Quad, scroller.SpriteSheetPath, scroller.ScrollTime) = (quad, "Sheets/ghost", 0.1f);
 		});
-		Assert.Equal(new[] { 1, 2, 0, 1, 2, 0 }, Changes(() => scroller.spriteIndex, 0.65f));
+		Assert.Equal(new[] { 1, 2, 3, 0, 1, 2 }, Changes(() => scroller.spriteIndex, 0.65f));
 		scroller.PingPongScroll = true;
-		Assert.Equal(new[] { 1, 2, 3, 2, 1, 0, 1 }, Changes(() => scroller.spriteIndex, 0.75f));
+		Assert.Equal(new[] { 1, 0, 1, 2, 3, 2, 1 }, Changes(() => scroller.spriteIndex, 0.75f));
 		Assert.Equal((0.25f, 0.5f, 0.25f, 0.5f), (Mat(quad).GetTextureScale("_MainTex").x, Mat(quad).GetTextureScale("_MainTex").y, Mat(quad).GetTextureOffset("_BumpMap").x, Mat(quad).GetTextureOffset("_BumpMap").y));
 		Assert.True(new Vector3(0.5f, 0.5f, 1) == quad.transform.localScale);
 		Assert.True(Vector3.zero == quad.transform.localPosition);

@@ -54,7 +54,7 @@ public class GameTests
 		World.Game();
 		Game.PlayerHealth = 100000;
 		StartRun();
-		int seen = 0, most = 0;
+		int seen = 0, most = 0, planned = Spawner.EnemyCount;
 		for (float t = 0; t < 25; t += World.Step)
 		{
 			Engine.Frame(World.Step);
@@ -71,6 +71,7 @@ public class GameTests
 			most = System.Math.Max(most, seen);
 		}
 		Assert.Equal(Spawner.MaxEnemyCount, most);
+		Assert.Equal(planned, Spawner.EnemyCount);
 		float leftmost = Spawner.Enemies.Min(e => Head.InverseTransformPoint(e.transform.position).x);
 		Assert.Equal(leftmost, Head.InverseTransformPoint(Spawner.GetMostToView(true).transform.position).x);
 		Spawner.Enemies.ToList().ForEach(e => e.Kill());
@@ -173,8 +174,13 @@ public class GameTests
 		Assert.InRange(Vector3.Distance(tank.transform.position, tank.VRCamT.position) - distance, 1.9f, 2.1f);
 
 		tank.Health = 1;
-		Shoot(tank, () => tank.CMonsterState == Monster.MonsterState.Die);
-		Assert.True(World.Until(() => tank == null, 4));
+		tank.Knockback();
+		Assert.Equal(Monster.MonsterState.Die, tank.CMonsterState);
+		World.Run(2.2f);
+		Vector3 fallen = tank.transform.position;
+		World.Run(0.5f);
+		Assert.True(fallen == tank.transform.position);
+		Assert.True(World.Until(() => tank == null, 1));
 		Assert.False(World.Logged("has no receiver"));
 	}
 
@@ -374,6 +380,9 @@ public class GameTests
 		World.Run(World.Step);
 		Assert.Equal(ruler + 0.11f, compass.CompassRotRuler.uvRect.x, 3);
 		Assert.Equal(-122.2f, compass.ArrTargetImages[0].rectTransform.localPosition.x, 1);
+		Head.Rotate(0, -20, 0);
+		World.Run(World.Step);
+		Assert.Equal(ruler - 0.11f, compass.CompassRotRuler.uvRect.x, 3);
 
 		compass.ClearCompass();
 		World.Run(World.Step);

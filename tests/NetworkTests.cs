@@ -140,6 +140,12 @@ public class NetworkTests
 		Assert.Equal((7500, 7500, 7500), (DBConnection.Instance.UserScore, PlayerPrefs.GetInt("highscore"), GameController.Instance.LastHighscore));
 		lock (World.Server) Assert.Equal(7500, World.Server.Rows[1].score);
 
+		Seed();
+		DBConnection.Instance.AddScoreURL = Dead + "add?";
+		DBConnection.Instance.GetData();
+		Assert.True(World.Until(() => LeaderboardUIController.Instance.ErrorText.activeSelf));
+		Assert.False(LeaderboardUIController.Instance.LoadingCircle.activeSelf);
+
 		DBConnection.Instance.GetRankByIDURL = Dead + "rank?";
 		DBConnection.Instance.GetData();
 		Assert.True(World.Until(() => LeaderboardUIController.Instance.ErrorText.activeSelf));
