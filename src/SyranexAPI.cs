@@ -91,6 +91,8 @@ public class SyranexAPI : MonoBehaviour {
     public List<SyranexAPIEvents.AppCustomEvent> EventBatchList = new List<SyranexAPIEvents.AppCustomEvent>();
     public float EventBatchSendRate;
     private float nextEventBatch = 0;
+    private bool sendingCache;
+    private SyranexAPIEvents.AppCustomEvent[] sentBatch;
 
     public void OnAPIInitialized()
     {
@@ -213,7 +215,11 @@ public class SyranexAPI : MonoBehaviour {
     private IEnumerator Install(bool includeToken)
     {
         yield return StartCoroutine(RegistrationRequest(includeToken));
+        if (URLInstallationsGetToken == null)
+            yield break;
         yield return StartCoroutine(DeviceTokenRequest());    
+        if (UserGuid == null)
+            yield break;
         yield return StartCoroutine(UserInfoRequest());
         OnAPIInitialized();
     }
@@ -307,7 +313,7 @@ public class SyranexAPI : MonoBehaviour {
             DirectoryInfo dir = new DirectoryInfo(path);
             FileInfo[] info = dir.GetFiles();
 
-            if(info.Length > 0)
+            if(info.Length > 0 && !sendingCache)
             {
                 Debug.Log("SyranexAPI:Custom event cache found");
 
@@ -324,6 +330,7 @@ public class SyranexAPI : MonoBehaviour {
     //Sends all events previously saved on local device when network become available
     private IEnumerator SendCachedEvents(FileInfo[] eventCache)
     {
+        sendingCache = true;
         for(int i = 0; i < eventCache.Length; i++)
         {
            
@@ -331,6 +338,7 @@ public class SyranexAPI : MonoBehaviour {
                 yield return StartCoroutine(CustomEventBatch(eventBatchJson, () => eventCache[i].Delete(), ()=> { }));
             
         }
+        sendingCache = false;
     }
 
     /// <summary>
@@ -362,8 +370,11 @@ public class SyranexAPI : MonoBehaviour {
             nextEventBatch = Time.time + EventBatchSendRate;
 
             CheckEventsCache();
-            if(EventBatchList.Count > 0)
-                StartCoroutine(CustomEventBatch(LitJson.JsonMapper.ToJson(EventBatchList.ToArray()),()=>EventBatchList.Clear(), () => WriteEventsCache()));
+            if(EventBatchList.Count > 0 && sentBatch == null)
+            {
+                sentBatch = EventBatchList.ToArray();
+                StartCoroutine(CustomEventBatch(LitJson.JsonMapper.ToJson(sentBatch),()=>{ EventBatchList.RemoveAll(sentBatch.Contains); sentBatch = null; }, () => { WriteEventsCache(); sentBatch = null; }));
+            }
         }
 
         if(EventBatchList.Count >= MaxEventBatchSize)
@@ -469,7 +480,10 @@ public class SyranexAPI : MonoBehaviour {
             Debug.Log("SyranexAPI:/v3/events/batch: Message:" + LoginRequest.Response.Message);
             Debug.Log("SyranexAPI:/v3/events/batch: Status Code:" + LoginRequest.Response.StatusCode);
             Debug.Log("SyranexAPI:/v3/events/batch: Downloaded Data:" + LoginRequest.Response.DataAsText);
-            onSuccess();
+            if (LoginRequest.Response.IsSuccess)
+                onSuccess();
+            else
+                onFail();
         }
         else
         {

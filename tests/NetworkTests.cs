@@ -45,6 +45,8 @@ public class NetworkTests
 		int installations = Installations();
 		Assert.True(World.Until(() => World.Logged("/v3/installations: Status Code:401")));
 		Assert.Equal(installations, Installations());
+		World.Run(0.5f);
+		Assert.False(World.Logged("Exception"));
 	}
 
 	[Fact]
@@ -53,7 +55,14 @@ public class NetworkTests
 		World.Game();
 		SyranexAPI api = SyranexAPI.Instance;
 		Assert.True(World.Until(() => api.Initialized && PlayerPrefs.HasKey("InstallationGUID")));
-		string server = api.serverURL, cache = Path.Combine(Application.persistentDataPath, "Cache");
+		string server = api.serverURL, secret = api.clientSecret, cache = Path.Combine(Application.persistentDataPath, "Cache");
+		int Ticks() { lock (Engine.Log) return Engine.Log.Count(l => l == "EventBatch Timer"); }
+		int ticks = Ticks();
+		api.SendCustomEvent(9, Enumerable.Repeat("sent", 10).ToArray());
+		Assert.True(World.Until(() => Ticks() > ticks));
+		api.SendCustomEvent(9, Enumerable.Repeat("late", 10).ToArray());
+		Assert.True(World.Until(() => Events("late").Count == 1));
+
 		api.serverURL = Dead.TrimEnd('/');
 		string[] marked = Enumerable.Repeat("cached", 10).ToArray();
 		for (int i = 0; i < api.MaxEventBatchSize; i++) api.SendCustomEvent(9, marked);
@@ -64,8 +73,18 @@ public class NetworkTests
 		Assert.True(World.Until(() => Directory.GetFiles(cache).Length == 2, 8));
 
 		api.serverURL = server;
-		Assert.True(World.Until(() => Directory.GetFiles(cache).Length == 0, 8));
-		Assert.Equal(api.MaxEventBatchSize + 1, Events("cached").Count(e => e.GetProperty("installationGuid").GetString() == PlayerPrefs.GetString("InstallationGUID")));
+		api.clientSecret = "wrong";
+		api.SendCustomEvent(9, marked);
+		ticks = Ticks();
+		Assert.True(World.Until(() => Ticks() > ticks));
+		Assert.True(World.Until(() => Directory.GetFiles(cache).Length == 3));
+
+		(api.clientSecret, api.EventBatchSendRate) = (secret, 0);
+		api.SendCustomEvent(9, marked);
+		int Sent() => Events("cached").Count(e => e.GetProperty("installationGuid").GetString() == PlayerPrefs.GetString("InstallationGUID"));
+		Assert.True(World.Until(() => Directory.GetFiles(cache).Length == 0 && api.EventBatchList.Count == 0, 8));
+		Assert.False(World.Until(() => Sent() > api.MaxEventBatchSize + 3, 1));
+		Assert.Equal(api.MaxEventBatchSize + 3, Sent());
 	}
 
 	[Fact]

@@ -15,6 +15,7 @@ namespace BestHTTP
 	public class HTTPResponse
 	{
 		public int StatusCode { get; internal set; }
+		public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
 		public string Message { get; internal set; }
 		public string DataAsText { get; internal set; }
 		/// <summary>Header names in lower case.</summary>
