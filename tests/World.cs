@@ -61,14 +61,14 @@ public static class World
 		for (float t = 0; t < seconds; t += Step) Engine.Frame(Step);
 	}
 
-	/// <summary>Runs frames until the condition holds; waits a little between frames for network answers.</summary>
+	/// <summary>Runs frames until the condition holds; after each frame, waits for the answers to the requests it sent.</summary>
 	public static bool Until(Func<bool> condition, float maxSeconds = 10f)
 	{
 		for (float t = 0; t < maxSeconds; t += Step)
 		{
 			if (condition()) return true;
 			Engine.Frame(Step);
-			Thread.Sleep(1);
+			SpinWait.SpinUntil(() => BestHTTP.HTTPRequest.Pending + WWW.Pending == 0, 2000);
 		}
 		return condition();
 	}

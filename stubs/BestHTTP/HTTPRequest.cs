@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace BestHTTP
@@ -25,6 +26,8 @@ namespace BestHTTP
 	public class HTTPRequest : IEnumerator
 	{
 		static readonly HttpClient client = new HttpClient();
+		/// <summary>Requests sent and not yet answered.</summary>
+		public static int Pending;
 		readonly Uri uri;
 		readonly HTTPMethods method;
 		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
@@ -56,6 +59,7 @@ namespace BestHTTP
 				}
 				else message.Headers.TryAddWithoutValidation(h.Key, h.Value);
 			}
+			Interlocked.Increment(ref Pending);
 			Task.Run(async () =>
 			{
 				try
@@ -67,6 +71,7 @@ namespace BestHTTP
 				}
 				catch (Exception e) { Exception = e; }
 				done = true;
+				Interlocked.Decrement(ref Pending);
 			});
 		}
 

@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -107,11 +108,14 @@ namespace UnityEngine
 	public class WWW : IEnumerator
 	{
 		static readonly HttpClient client = new HttpClient();
+		/// <summary>Requests made and not yet answered.</summary>
+		public static int Pending;
 		volatile bool done;
 		string body = "", failure;
 
 		public WWW(string url)
 		{
+			Interlocked.Increment(ref Pending);
 			Task.Run(async () =>
 			{
 				try
@@ -122,6 +126,7 @@ namespace UnityEngine
 				}
 				catch (Exception e) { failure = e.Message; }
 				done = true;
+				Interlocked.Decrement(ref Pending);
 			});
 		}
 
