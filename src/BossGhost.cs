@@ -52,12 +52,12 @@ public class BossGhost : Monster
 	{
 		for (int i = 0; i < this.HandsCount; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.BossHandPrefab) as GameObject;
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.rotation = Quaternion.identity;
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.GetComponent<BossHand>().TargetTransform = base.gameObject.transform;
-			this.ListHands.Add(gameObject);
+			GameObject hand = UnityEngine.Object.Instantiate(this.BossHandPrefab) as GameObject;
+			hand.transform.position = base.transform.position;
+			hand.transform.rotation = Quaternion.identity;
+			hand.transform.localScale = Vector3.one;
+			hand.GetComponent<BossHand>().TargetTransform = base.gameObject.transform;
+			this.ListHands.Add(hand);
 			// ListShooted stays index-aligned with ListHands; one flag per hand.
 			this.ListShooted.Add(false);
 		}
@@ -121,15 +121,15 @@ public class BossGhost : Monster
 		case Monster.MonsterState.Dodge:
 		{
 			Debug.Log("State: Dodge");
-			float num = Random.Range(2f, 6f);
+			float distanceMovement = Random.Range(2f, 6f);
 			// The dodge goes away from the side last hit: a hit on the local left moves right,
 			// otherwise left, by 2 to 6 units plus a small vertical offset.
-			this.targetMovementPos = new Vector3(base.transform.position.x, base.transform.position.y, base.transform.position.z) + ((!(this.lastHitPos.x < 0f)) ? (-base.transform.right * num) : (base.transform.right * num)) + base.transform.up * Random.Range(-1f, 1f);
+			this.targetMovementPos = new Vector3(base.transform.position.x, base.transform.position.y, base.transform.position.z) + ((!(this.lastHitPos.x < 0f)) ? (-base.transform.right * distanceMovement) : (base.transform.right * distanceMovement)) + base.transform.up * Random.Range(-1f, 1f);
 			// The dodge curves span 0.6 s starting now, keyed on Time.time.
-			float num2 = 0.6f;
-			this.DodgeAnimationCurveX = AnimationCurve.EaseInOut(Time.time, base.transform.position.x, Time.time + num2, this.targetMovementPos.x);
-			this.DodgeAnimationCurveY = AnimationCurve.EaseInOut(Time.time, base.transform.position.y, Time.time + num2, this.targetMovementPos.y);
-			this.DodgeAnimationCurveZ = AnimationCurve.EaseInOut(Time.time, base.transform.position.z, Time.time + num2, this.targetMovementPos.z);
+			float animationCurveDuration = 0.6f;
+			this.DodgeAnimationCurveX = AnimationCurve.EaseInOut(Time.time, base.transform.position.x, Time.time + animationCurveDuration, this.targetMovementPos.x);
+			this.DodgeAnimationCurveY = AnimationCurve.EaseInOut(Time.time, base.transform.position.y, Time.time + animationCurveDuration, this.targetMovementPos.y);
+			this.DodgeAnimationCurveZ = AnimationCurve.EaseInOut(Time.time, base.transform.position.z, Time.time + animationCurveDuration, this.targetMovementPos.z);
 			this.CurrentMoveState = MoveSideways;
 			break;
 		}
@@ -149,8 +149,8 @@ public class BossGhost : Monster
 			base.gameObject.GetComponent<BoxCollider>().enabled = false;
 			// Range with int bounds excludes the upper one, so this gives 0 or 1: a bonus drops
 			// half the time.
-			int num3 = Random.Range(0, 2);
-			if (num3 > 0)
+			int ran = Random.Range(0, 2);
+			if (ran > 0)
 			{
 				UnityEngine.Object.Instantiate(this.BonusPrefab, base.transform.position, Quaternion.identity);
 			}
@@ -200,16 +200,16 @@ public class BossGhost : Monster
 		this.ExitTimer = Time.time + this.TimeToExit;
 		this.Exit = true;
 		Debug.Log("<color=red>Boss: </color>Last Hand");
-		bool flag = true;
+		bool allHandsShot = true;
 		foreach (bool item in this.ListShooted)
 		{
 			if (!item)
 			{
-				flag = false;
+				allHandsShot = false;
 			}
 		}
 		// The boss becomes attackable only if every hand's flag is true, via the "enemy" tag.
-		if (flag)
+		if (allHandsShot)
 		{
 			Debug.Log("<color=red>Boss: </color>All hands shooted, enable to attack");
 			base.gameObject.tag = "enemy";
@@ -282,8 +282,8 @@ public class BossGhost : Monster
 				this.moveTimer += Time.deltaTime * this.DirMovement;
 				// Radius swings between 0 and 6 but is clamped to 4..6 around the camera; the
 				// angle advances at a tenth of moveTimer, giving a slow orbit.
-				float num = Mathf.Clamp((Mathf.Sin(this.moveTimer) + 1f) * 3f, 4f, 6f);
-				this.targetPos = new Vector3(this.VRCamT.position.x + num * Mathf.Cos(this.moveTimer * 0.1f), this.VRCamT.position.y, this.VRCamT.position.z + num * Mathf.Sin(this.moveTimer * 0.1f));
+				float radius = Mathf.Clamp((Mathf.Sin(this.moveTimer) + 1f) * 3f, 4f, 6f);
+				this.targetPos = new Vector3(this.VRCamT.position.x + radius * Mathf.Cos(this.moveTimer * 0.1f), this.VRCamT.position.y, this.VRCamT.position.z + radius * Mathf.Sin(this.moveTimer * 0.1f));
 			}
 			// The lerp runs even while movement is blocked, so the boss keeps easing toward the
 			// last target.

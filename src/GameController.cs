@@ -243,10 +243,10 @@ public class GameController : MonoBehaviour
 	{
 		// Only the direction is transformed, so the result depends on the passed vector as given,
 		// not on the player's position.
-		Vector3 vector = playerTransform.InverseTransformDirection(monsterPos);
-		if (Mathf.Abs(vector.x) > Mathf.Abs(vector.z))
+		Vector3 localDirection = playerTransform.InverseTransformDirection(monsterPos);
+		if (Mathf.Abs(localDirection.x) > Mathf.Abs(localDirection.z))
 		{
-			if (vector.x < 0f)
+			if (localDirection.x < 0f)
 			{
 				UIController.Instance.ShowHit(UIController.HitDirection.Right);
 			}
@@ -255,7 +255,7 @@ public class GameController : MonoBehaviour
 				UIController.Instance.ShowHit(UIController.HitDirection.Left);
 			}
 		}
-		else if (vector.z < 0f)
+		else if (localDirection.z < 0f)
 		{
 			UIController.Instance.ShowHit(UIController.HitDirection.Front);
 		}
