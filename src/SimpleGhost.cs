@@ -182,7 +182,6 @@ public class SimpleGhost : Monster
                     break;
                 }
 
-                float dist = Vector3.Distance(transform.position, PositionToMove);
                 // Coming within 0.5 units of the target starts the next wait-and-pick cycle.
                 if (Vector3.Distance(transform.position, PositionToMove) < 0.5f)
                 {

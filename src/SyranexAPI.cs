@@ -434,9 +434,8 @@ public class SyranexAPI : MonoBehaviour {
     private static string GetHashMD5(string data)
     {
 
-        byte[] temp = Encoding.UTF8.GetBytes(data);
         MD5 md5 = new MD5CryptoServiceProvider();
-        byte[] hash = md5.ComputeHash(temp);
+        byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(data));
         string str = string.Empty;
         foreach (byte bt in hash)
         {
@@ -468,26 +467,26 @@ public class SyranexAPI : MonoBehaviour {
         currentTimestamp = getTimestamp();
         string authHeader = "Signature " + string.Format("clientId=\"{0}\",algorithm=\"{1}\",timestamp=\"{2}\",signature=\"{3}\"", clientId, "hmac-sha256", currentTimestamp, GetSignature(batch, "POST", EventPathBatch, string.Empty));
         //CustomEventBatch
-        HTTPRequest LoginRequest = new HTTPRequest(new Uri(serverURL + EventPathBatch), HTTPMethods.Post);
-        LoginRequest.SetHeader("Content-Type", "application/json; charset=UTF-8");
-        LoginRequest.AddHeader("Authorization", authHeader);
-        LoginRequest.RawData = System.Text.Encoding.UTF8.GetBytes(batch);
-        LoginRequest.Send();
-        yield return StartCoroutine(LoginRequest);
+        HTTPRequest eventBatchRequest = new HTTPRequest(new Uri(serverURL + EventPathBatch), HTTPMethods.Post);
+        eventBatchRequest.SetHeader("Content-Type", "application/json; charset=UTF-8");
+        eventBatchRequest.AddHeader("Authorization", authHeader);
+        eventBatchRequest.RawData = System.Text.Encoding.UTF8.GetBytes(batch);
+        eventBatchRequest.Send();
+        yield return StartCoroutine(eventBatchRequest);
 
-        if (LoginRequest.Exception == null)
+        if (eventBatchRequest.Exception == null)
         {
-            Debug.Log("SyranexAPI:/v3/events/batch: Message:" + LoginRequest.Response.Message);
-            Debug.Log("SyranexAPI:/v3/events/batch: Status Code:" + LoginRequest.Response.StatusCode);
-            Debug.Log("SyranexAPI:/v3/events/batch: Downloaded Data:" + LoginRequest.Response.DataAsText);
-            if (LoginRequest.Response.IsSuccess)
+            Debug.Log("SyranexAPI:/v3/events/batch: Message:" + eventBatchRequest.Response.Message);
+            Debug.Log("SyranexAPI:/v3/events/batch: Status Code:" + eventBatchRequest.Response.StatusCode);
+            Debug.Log("SyranexAPI:/v3/events/batch: Downloaded Data:" + eventBatchRequest.Response.DataAsText);
+            if (eventBatchRequest.Response.IsSuccess)
                 onSuccess();
             else
                 onFail();
         }
         else
         {
-            Debug.Log("SyranexAPI:Error processing /v3/events/batch:" + LoginRequest.Exception.Message);
+            Debug.Log("SyranexAPI:Error processing /v3/events/batch:" + eventBatchRequest.Exception.Message);
             onFail();
         }
     }
@@ -587,8 +586,7 @@ public class SyranexAPI : MonoBehaviour {
         string jsonStr = JsonUtility.ToJson(deviceInfo);
         Debug.Log(jsonStr);
 
-        string udid = jsonStr;
-        string authHeader = "Signature " + string.Format("clientId=\"{0}\",algorithm=\"{1}\",timestamp=\"{2}\",signature=\"{3}\"", clientId, "hmac-sha256", currentTimestamp, GetSignature(udid, "PUT", "/v3/installations/" + InstallationGuid, "deviceToken=" + DeviceToken));
+        string authHeader = "Signature " + string.Format("clientId=\"{0}\",algorithm=\"{1}\",timestamp=\"{2}\",signature=\"{3}\"", clientId, "hmac-sha256", currentTimestamp, GetSignature(jsonStr, "PUT", "/v3/installations/" + InstallationGuid, "deviceToken=" + DeviceToken));
 
         HTTPRequest regRequest = new HTTPRequest(new Uri(serverURL + InstallationsPath + "/" + InstallationGuid + "?deviceToken=" + DeviceToken), HTTPMethods.Put);
         regRequest.SetHeader("Content-Type", "application/json; charset=UTF-8");

@@ -236,7 +236,6 @@ public class TankGhost : Monster
                     break;
                 }
 
-                float dist = Vector3.Distance(transform.position, PositionToMove);
                 if (Vector3.Distance(transform.position, PositionToMove) < 0.5f)
                 {
                     StartCoroutine(GetRandomPosition());                    

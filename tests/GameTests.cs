@@ -1,4 +1,4 @@
-// The game's jobs, in the scene that player/ builds.
+// What the game does, in the scene that player/ builds.
 using System.Linq;
 using UnityEngine;
 using Xunit;
